@@ -145,7 +145,7 @@ public static class Host
             }
             var shown = Engine.objects.Where(o => o.activeInHierarchy && (o.name.StartsWith("Tip") || o.name.StartsWith("Counter")));
             Vector2 velocity = Find("Ball")?.GetComponent<Rigidbody2D>().velocity ?? Vector2.zero;
-            screen.Append($"shown: {string.Join(", ", shown.Select(o => o.GetComponentInChildren<TextMeshProUGUI>()?.text ?? o.name))}\n");
+            screen.Append($"shown: {string.Join(", ", shown.Select(o => o.name + (o.GetComponentInChildren<TextMeshProUGUI>() is TextMeshProUGUI text ? $" \"{text.text}\"" : "")))}\n");
             screen.Append($"pause panel {(game.uiManager.pausePanel.activeSelf ? "open" : "closed")}; time scale {Time.timeScale}; ");
             screen.Append($"sort axis y {GraphicsSettings.transparencySortAxis.y}; ball velocity ({velocity.x:0.##}, {velocity.y:0.##})\n");
         }

@@ -113,13 +113,15 @@ public class GameTests
         Assert.Equal("++++++++++++++++++", Row(4));
         Assert.Equal("shown: TipPlayer2", Shown());
         Run($"click {Cell(0, 4)}");
-        Assert.Equal("shown: 5 walls left, TipWall1", Shown());
+        Assert.Equal("shown: CounterWalls1 \"5 walls left\", TipWall1", Shown());
         Run($"click {Cell(0, -2)}");
-        Assert.Equal("shown: 5 walls left, TipWall2", Shown());
+        Assert.Equal("shown: CounterWalls2 \"5 walls left\", TipWall2", Shown());
         Run($"click {Cell(0, 1)}");
-        Assert.Equal("shown: 4 walls left", Shown());
-        Assert.Equal("+++++++++a++++++++", Row(-2));
-        Assert.Equal(".........b........", Row(1));
+        Assert.Equal("shown: CounterWalls1 \"4 walls left\"", Shown());
+        Run($"click {Cell(1, -2)}");
+        Assert.Equal("shown: CounterWalls2 \"4 walls left\"", Shown());
+        Assert.Equal(".........aa.......", Row(-2));
+        Assert.Equal("+++++++++b++++++++", Row(1));
     }
 
     [Fact]
@@ -130,7 +132,7 @@ public class GameTests
         Assert.Equal("..................", Row(0));
         Run($"click {Cell(0, -5)}", $"click {Cell(0, 4)}", $"click {Cell(0, -2)}", $"click {Cell(0, 1)}", $"click {Cell(0, -2)}");
         Assert.Single(Engine.objects, o => o.name.StartsWith("Wall1"));
-        Assert.Equal("shown: 4 walls left", Shown());
+        Assert.Equal("shown: CounterWalls1 \"4 walls left\"", Shown());
     }
 
     [Fact]
@@ -140,6 +142,7 @@ public class GameTests
         Player player = Find("Player1").GetComponent<Player>();
         LineRenderer reticle = player.GetComponentInChildren<LineRenderer>();
         Assert.Same(player.handTransform, Find("Ball").transform.parent);
+        Assert.Equal("shown: ", Shown());
         Run($"move {Cell(4, 0)}");
         Assert.NotEqual(0f, reticle.GetPosition(1).x);
         Run($"move {Cell(0, 0)}");
@@ -174,9 +177,9 @@ public class GameTests
         Assert.Equal(6f, BallVelocity().y, 4);
         Run("hit BoundRight");
         Assert.Same(Find("Player2").GetComponent<Player>().handTransform, ball.transform.parent);
-        Assert.Equal(new Color(1f, 1f, 0f), ball.GetComponent<Ball>().trailColor);
         Run($"click {Cell(0, -5)}");
         Assert.Equal(-6f, BallVelocity().y, 4);
+        Assert.Equal(new Color(1f, 1f, 0f), ball.GetComponentInChildren<ParticleSystem>().colorOverLifetime.color.gradient.colorKeys[0].color);
         Run("hit BoundBottom");
         Assert.Same(Find("Player1").GetComponent<Player>().handTransform, ball.transform.parent);
         Assert.Equal(new Color(0.7f, 0f, 1f), ball.GetComponent<Ball>().trailColor);
