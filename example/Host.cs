@@ -110,7 +110,7 @@ public static class Host
         Frame(button != null && button.interactable ? button.onClick.Invoke : null);
     }
 
-    static GameObject Find(string prefix) => Engine.objects.FirstOrDefault(o => o.activeInHierarchy && o.name.StartsWith(prefix));
+    public static GameObject Find(string prefix) => Engine.objects.FirstOrDefault(o => o.activeInHierarchy && o.name.StartsWith(prefix));
 
     public static string Show()
     {

@@ -27,7 +27,7 @@ public class GameTests
     }
 
     static string Cell(int x, int y) => $"{100 * x + 950} {100 * y + 550}";
-    static GameObject Find(string prefix) => Engine.objects.FirstOrDefault(o => o.activeInHierarchy && o.name.StartsWith(prefix));
+    static GameObject Find(string prefix) => Host.Find(prefix);
     static string Row(int y) => Host.Show().Split('\n')[5 - y];
     static string Shown() => Host.Show().Split('\n').First(l => l.StartsWith("shown:"));
     static string MuteIcon() => Find("MainMenu").GetComponent<MainMenuUi>().muteButtonImage.sprite.name;
