@@ -147,7 +147,7 @@ public static class Host
             Vector2 velocity = Find("Ball")?.GetComponent<Rigidbody2D>().velocity ?? Vector2.zero;
             screen.Append($"shown: {string.Join(", ", shown.Select(o => o.name + (o.GetComponentInChildren<TextMeshProUGUI>() is TextMeshProUGUI text ? $" \"{text.text}\"" : "")))}\n");
             screen.Append($"pause panel {(game.uiManager.pausePanel.activeSelf ? "open" : "closed")}; time scale {Time.timeScale}; ");
-            screen.Append($"sort axis y {GraphicsSettings.transparencySortAxis.y}; ball velocity ({velocity.x + 0f:0.##}, {velocity.y + 0f:0.##})\n");
+            screen.Append($"sort axis y {GraphicsSettings.transparencySortAxis.y}; ball velocity ({MathF.Round(velocity.x, 2) + 0f:0.##}, {MathF.Round(velocity.y, 2) + 0f:0.##})\n");
         }
         var buttons = Engine.objects.Where(o => o.activeInHierarchy).Select(o => o.GetComponent<Button>()).Where(b => b != null);
         screen.Append($"buttons: {string.Join(", ", buttons.Select(b => b.gameObject.name + (b.interactable ? "" : " (disabled)")))}\n");

@@ -301,9 +301,9 @@ public class GameManager : MonoBehaviour
     {
 		Vector3Int playerCellPos = playerTilemap.WorldToCell(selectionWorldPos);
 
-		// tileAnchor is half a cell, so this centres the player in the cell; z minus one draws it
-		// in front of the tilemap.
-		Vector3 playerWorldPos = playerTilemap.CellToWorld(playerCellPos) + playerTilemap.tileAnchor;
+		// tileAnchor is half a cell as a fraction of it, so scaled by the cell size this centres the
+		// player in the cell; z minus one draws it in front of the tilemap.
+		Vector3 playerWorldPos = playerTilemap.CellToWorld(playerCellPos) + Vector3.Scale(playerTilemap.tileAnchor, playerTilemap.cellSize);
 
         int playerArrayIndex = playerNum - 1;
         if (playerNum == 1)
@@ -331,7 +331,7 @@ public class GameManager : MonoBehaviour
             Vector3Int wall1CellPos = wall1Tilemap.WorldToCell(selectionWorldPos);
             // Uses the player tilemap's anchor; all tilemaps receive the same anchor from
             // GridManager.
-            Vector3 wall1WorldPos = wall1Tilemap.CellToWorld(wall1CellPos) + playerTilemap.tileAnchor;
+            Vector3 wall1WorldPos = wall1Tilemap.CellToWorld(wall1CellPos) + Vector3.Scale(playerTilemap.tileAnchor, playerTilemap.cellSize);
 
             GameObject newWall1 = Instantiate(wall1Prefab, wall1WorldPos, wall1Prefab.transform.rotation, wall1TilemapGameObject.transform);
             walls1.Add(newWall1);
@@ -341,7 +341,7 @@ public class GameManager : MonoBehaviour
         {
             numWalls2Left--;
             Vector3Int wall2CellPos = wall2Tilemap.WorldToCell(selectionWorldPos);
-            Vector3 wall2WorldPos = wall2Tilemap.CellToWorld(wall2CellPos) + playerTilemap.tileAnchor;
+            Vector3 wall2WorldPos = wall2Tilemap.CellToWorld(wall2CellPos) + Vector3.Scale(playerTilemap.tileAnchor, playerTilemap.cellSize);
 
             GameObject newWall2 = Instantiate(wall2Prefab, wall2WorldPos, wall2Prefab.transform.rotation, wall2TilemapGameObject.transform);
             walls2.Add(newWall2);

@@ -31,8 +31,8 @@ public class GridManager : MonoBehaviour
 		// Set tile anchor for future instantiations
         foreach (Tilemap tilemap in tilemaps)
         {
-	        // Half a cell, so CellToWorld plus the anchor gives a cell's centre.
-	        tilemap.tileAnchor = new Vector3(grid.cellSize.x / 2f, grid.cellSize.y / 2f, 0f);
+	        // Half a cell, as a fraction of the cell, so tiles are drawn at each cell's centre.
+	        tilemap.tileAnchor = new Vector3(0.5f, 0.5f, 0f);
         }
     }
 }

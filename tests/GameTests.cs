@@ -99,7 +99,10 @@ public class GameTests
         Vector3 cell = grid.GetComponent<Grid>().cellSize;
         Assert.Equal((160f / 9f - 2f) / 18f, cell.x, 4);
         Assert.Equal(0.9f, cell.y, 4);
-        Assert.All(grid.transform.GetComponentsInChildren<Tilemap>(), t => Assert.Equal(new Vector3(cell.x / 2f, cell.y / 2f, 0f), t.tileAnchor));
+        Assert.All(grid.transform.GetComponentsInChildren<Tilemap>(), t => Assert.Equal(new Vector3(0.5f, 0.5f, 0f), t.tileAnchor));
+        // 90 pixels a unit: pixel (836, 90) is in cell (0, -5), and player 1 stands at its centre.
+        Run("click 836 90");
+        Assert.Equal(new Vector3(cell.x / 2f, -5f * cell.y + cell.y / 2f, -1f), Find("Player1").transform.position);
     }
 
     [Fact]
