@@ -22,7 +22,7 @@ public class GridManager : MonoBehaviour
         grid = GetComponent<Grid>();
         tilemaps = GetComponentsInChildren<Tilemap>();
 
-		float cameraWidthToHeightRatio = (float)Screen.width / (float)Screen.height;
+		float cameraWidthToHeightRatio = (float)Screen.width / Screen.height;
 		float height = GameManager.instance.mainCamera.orthographicSize * 2;
         float width = height * cameraWidthToHeightRatio;
 
