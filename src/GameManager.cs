@@ -117,8 +117,6 @@ public class GameManager : MonoBehaviour
 
         // Init UI        
         uiTilemap.BeginSelection(player1SelectionBounds);
-        // Time scale is reset because a restart from the pause menu would otherwise leave time at
-        // zero.
         uiManager.Init();
 
         // Force time scale to be normal in case of restart
