@@ -168,14 +168,14 @@ public class GameManager : MonoBehaviour
                 InitPlayer(selectionWorldPos, playerNum: 1);
                 selectionState = SelectionState.Player2;
                 uiTilemap.BeginSelection(player2SelectionBounds);
-                uiManager.ActivatePlayer1Tip();
+                uiManager.ActivatePlayer2Tip();
                 break;
 
             case SelectionState.Player2:
                 InitPlayer(selectionWorldPos, playerNum: 2);
                 selectionState = SelectionState.Wall1;
                 uiTilemap.BeginSelection(wall1SelectionBounds);
-                uiManager.ActivatePlayer2Tip();
+                uiManager.ActivateWall1Tip();
                 uiManager.ActivateWall1Left(numWalls1Left);
                 break;
 

@@ -97,13 +97,13 @@ public class GameUi : MonoBehaviour
     /// <summary>
     /// Tips go in order: player 1, player 2, then wall 1; each call hides the tip before it.
     /// </summary>
-    public void ActivatePlayer1Tip()
+    public void ActivatePlayer2Tip()
     {
         player1TipPanel.SetActive(false);
         player2TipPanel.SetActive(true);
     }
 
-    public void ActivatePlayer2Tip()
+    public void ActivateWall1Tip()
     {
         player2TipPanel.SetActive(false);
         wall1TipPanel.SetActive(true);
